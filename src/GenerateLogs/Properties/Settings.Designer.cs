@@ -12,5 +12,14 @@ namespace GenerateLogs.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8734/analytics/")]
+        public string AnalyticsUrl {
+            get {
+                return ((string)(this["AnalyticsUrl"]));
+            }
+        }
     }
 }

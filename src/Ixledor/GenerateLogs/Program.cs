@@ -202,6 +202,8 @@ namespace Ixledor.GenerateLogs
         {
             // Only the first argument is checked, so at most one mode runs; no arguments or any
             // other switch exits doing nothing.
+            Init();
+
             if (args.Length > 0 && args[0] == "-log")
             {
                 CreateLog();
@@ -368,7 +370,7 @@ namespace Ixledor.GenerateLogs
                     try
                     {
                         // This entry holds the Base64 output of myCompress, not plain text.
-                        zip.AddEntry("DriverStatus.txt", "", myCompress(stringFromInst));
+                        zip.AddEntry("DriverStatus.txt", myCompress(stringFromInst));
                     }
                     catch (Exception ex)
                     {
@@ -415,7 +417,7 @@ namespace Ixledor.GenerateLogs
                             osInfo += "_unknown";
                         }
 
-                        zip.AddEntry("SystemInfo.txt", "", osInfo);
+                        zip.AddEntry("SystemInfo.txt", osInfo);
                     }
                     catch (Exception ex)
                     {
@@ -471,7 +473,7 @@ namespace Ixledor.GenerateLogs
                     try
                     {
                         // Add version number.
-                        zip.AddEntry("version_number.txt", "", BuildProps.Props.FullVersionStr);
+                        zip.AddEntry("version_number.txt", BuildProps.Props.FullVersionStr);
                     }
                     catch (Exception ex)
                     {
