@@ -3,11 +3,10 @@
 // of the folder named on the command line into the dump folder, and prints each event posted to
 // the analytics address of GenerateLogs' settings as one line.
 using System;
-using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.ServiceModel;
-using System.Web;
 using Ixledor.GenerateLogs.IxledorNOWServiceClient;
 
 namespace Ixledor.Stubs
@@ -46,8 +45,8 @@ namespace Ixledor.Stubs
                 HttpListenerContext context = listener.GetContext();
                 using (StreamReader reader = new StreamReader(context.Request.InputStream))
                 {
-                    NameValueCollection fields = HttpUtility.ParseQueryString(reader.ReadToEnd());
-                    Console.WriteLine("Event: " + fields["category"] + " | " + fields["action"] + " | " + fields["label"] + " | " + fields["source"]);
+                    string[] fields = reader.ReadToEnd().Split('&');
+                    Console.WriteLine("Event: " + string.Join(", ", fields.Select(field => Uri.UnescapeDataString(field.Replace('+', ' ')))));
                 }
                 context.Response.Close();
             }

@@ -1,10 +1,9 @@
 using System;
-using System.Collections.Specialized;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using System.Web;
 using System.Windows.Forms;
 using GenerateLogs.Properties;
 using Ixledor.GenerateLogs;
@@ -41,14 +40,17 @@ namespace GenerateLogs.Tests
             listener.Close();
         }
 
-        private Task<NameValueCollection> NextEvent()
+        private Task<Dictionary<string, string>> NextEvent()
         {
             return listener.GetContextAsync().ContinueWith(received =>
             {
                 HttpListenerContext context = received.Result;
                 using (StreamReader reader = new StreamReader(context.Request.InputStream))
                 {
-                    NameValueCollection fields = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                    // Not System.Web's parser: once System.Web is loaded, WCF under Mono takes itself
+                    // for hosted in ASP.NET and no longer finds the client endpoint in App.config.
+                    Dictionary<string, string> fields = reader.ReadToEnd().Split('&').Select(field => field.Split('='))
+                        .ToDictionary(pair => pair[0], pair => Uri.UnescapeDataString(pair[1].Replace('+', ' ')));
                     context.Response.Close();
                     return fields;
                 }
@@ -58,7 +60,7 @@ namespace GenerateLogs.Tests
         [Fact]
         public void SendDeliversTheDescriptionOnlyWhenThereIsOne()
         {
-            Task<NameValueCollection> sent = NextEvent();
+            Task<Dictionary<string, string>> sent = NextEvent();
             ErrorReport form = new ErrorReport();
             form.Show();
             Button send = form.Controls.OfType<Button>().Single();
@@ -80,7 +82,7 @@ namespace GenerateLogs.Tests
         [Fact]
         public void ShowErrorForExceptionReportsTheErrorEvent()
         {
-            Task<NameValueCollection> sent = NextEvent();
+            Task<Dictionary<string, string>> sent = NextEvent();
             Errors err = new Errors();
             err.errorText = "Unable to save a log";
             err.errorCode = 0xCF10C002;

@@ -200,10 +200,10 @@ namespace Ixledor.GenerateLogs
         [STAThread]
         public static void Main(string[] args)
         {
-            // Only the first argument is checked, so at most one mode runs; no arguments or any
-            // other switch exits doing nothing.
             Init();
 
+            // Only the first argument is checked, so at most one mode runs; no arguments or any
+            // other switch exits doing nothing.
             if (args.Length > 0 && args[0] == "-log")
             {
                 CreateLog();
