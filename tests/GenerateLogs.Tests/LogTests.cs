@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Ionic.Zip;
 using Ixledor.GenerateLogs;
 using Ixledor.ServiceComms;
@@ -81,6 +83,7 @@ namespace GenerateLogs.Tests
         public void GenerateLogFileFailsWhenTheZipCannotBeSaved()
         {
             Assert.False(Program.generateLogFile(Path.Combine(root, "missing", "out.zip")));
+            Assert.Empty(Application.OpenForms.OfType<TempGUI>());
         }
 
         [Fact]

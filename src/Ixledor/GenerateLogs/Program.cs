@@ -514,7 +514,7 @@ namespace Ixledor.GenerateLogs
             }
             finally
             {
-                if (tempGUI != null && mainForm != null)
+                if (tempGUI != null && tempGUI.IsHandleCreated)
                     tempGUI.Invoke((MethodDelegate)delegate { tempGUI.Close(); });
             }
 
