@@ -21,7 +21,7 @@ namespace Ixledor.GenerateLogs
 
         protected static readonly log4net.ILog log = log4net.LogManager.GetLogger
             (typeof(Program));
-        private static Reporter repoter = Reporter.GetDefaultReporter();
+        private static Reporter reporter = Reporter.GetDefaultReporter();
 
         public static void ThreadException(object sender, ThreadExceptionEventArgs e)
         {
@@ -124,7 +124,7 @@ namespace Ixledor.GenerateLogs
             logger.Error("Error: " + "(" + res.errorText + ")" + " " + string.Format("(0x{0:X})", res.errorCode) + " : " + caption);
 
             // The event is reported before any box is shown, so a modal dialog does not delay it.
-            repoter.ReportEvent("Error", res.errorCode.ToString(), res.errorText, Reporter.ReportSource.ThistleApp);
+            reporter.ReportEvent("Error", res.errorCode.ToString(), res.errorText, Reporter.ReportSource.ThistleApp);
 
             if (mainForm == null || !mainForm.IsHandleCreated)
             {
@@ -142,7 +142,7 @@ namespace Ixledor.GenerateLogs
         {
             logger.Error("Error: " + "(" + res.errorText + ")" + " " + string.Format("(0x{0:X})", res.errorCode) + " : " + caption, ex);
 
-            repoter.ReportEvent("Error", res.errorCode.ToString(), res.errorText, Reporter.ReportSource.ThistleApp);
+            reporter.ReportEvent("Error", res.errorCode.ToString(), res.errorText, Reporter.ReportSource.ThistleApp);
 
             if (mainForm == null || !mainForm.IsHandleCreated)
             {
