@@ -266,7 +266,6 @@ namespace Ixledor.GenerateLogs
             {
                 string programData = Directories.RootData;
                 string userProfile = Environment.GetEnvironmentVariable("userProfile");
-                string outFile = logFileName;
                 string pfLogFile = userProfile + @"\ixledorlog.txt";
 
                 string dumpDir = userProfile + @"\Ixledor_Dump";
@@ -482,7 +481,7 @@ namespace Ixledor.GenerateLogs
 
                     // The added files are read only when the zip is saved, so the dump folder must
                     // still exist here and is deleted only afterwards.
-                    zip.Save(outFile);
+                    zip.Save(logFileName);
 
                     tempGUI.Invoke((MethodDelegate)delegate
                     { tempGUI.Close(); });
