@@ -324,8 +324,8 @@ namespace Ixledor.GenerateLogs
 
                 // Each line holds a driver path, its status strings and 1 or 0 for whether it is
                 // installed, e.g. "...\a.sys s1 s2 1".
-                string stringFromInst = "Driver Status: \r\n";
-                stringFromInst += DateTime.Now.ToLongTimeString() + "\r\n";
+                string driverStatus = "Driver Status: \r\n";
+                driverStatus += DateTime.Now.ToLongTimeString() + "\r\n";
 
                 // Check if WFP driver exists
                 try
@@ -338,15 +338,15 @@ namespace Ixledor.GenerateLogs
                     {
                         try
                         {
-                            stringFromInst += filePath;
+                            driverStatus += filePath;
 
-                            foreach (string foundFile in Util.GetDriverStatus(filePath))
+                            foreach (string status in Util.GetDriverStatus(filePath))
                             {
-                                stringFromInst += " " + foundFile;
+                                driverStatus += " " + status;
                             }
 
-                            stringFromInst += " " + (WFPDriver.CheckWFPDriverInstalled(filePath) ? 1 : 0);
-                            stringFromInst += "\r\n";
+                            driverStatus += " " + (WFPDriver.CheckWFPDriverInstalled(filePath) ? 1 : 0);
+                            driverStatus += "\r\n";
                         }
                         catch (Exception) { }
 
@@ -366,7 +366,7 @@ namespace Ixledor.GenerateLogs
                     try
                     {
                         // This entry holds the Base64 output of myCompress, not plain text.
-                        zip.AddEntry("DriverStatus.txt", myCompress(stringFromInst));
+                        zip.AddEntry("DriverStatus.txt", myCompress(driverStatus));
                     }
                     catch (Exception ex)
                     {
